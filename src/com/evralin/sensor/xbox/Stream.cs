@@ -50,7 +50,7 @@ namespace com.evralin.sensor.xbox
                         // more than one, so small jitter does not split a state.
                         if (temp - (int)this._state[1] > 1 || (int)this._state[1] - temp > 1)
                         {
-                            this.AddState(temp);
+                            this.AddState(now);
                         }
                     }
                 }
