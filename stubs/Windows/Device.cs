@@ -15,7 +15,7 @@ namespace Windows.System.Profile
                 Version v = Environment.OSVersion.Version;
                 ulong packed = 0;
                 foreach (int part in new[] { v.Major, v.Minor, v.Build, v.Revision })
-                    packed = (packed << 16) | (ulong)(Math.Max(part, 0) & 0xFFFF);
+                    packed = (packed << 16) | (ushort)Math.Max(part, 0);
                 return packed.ToString();
             }
         }
