@@ -14,9 +14,18 @@ namespace StreamingSensor.Tests
     {
         public int Position;
         public int Duration = 600;
+        public int Reads;
+        public bool Fails;
+        public bool NoMeta;
 
-        public IMeta getMeta() => this;
-        public int getPosition() => this.Position;
+        public IMeta getMeta() => this.NoMeta ? null : this;
+        public int getPosition()
+        {
+            this.Reads++;
+            if (this.Fails)
+                throw new InvalidOperationException("player gone");
+            return this.Position;
+        }
         public int getDuration() => this.Duration;
         public int getWidth() => 1280;
         public int getHeight() => 720;
@@ -54,15 +63,18 @@ namespace StreamingSensor.Tests
             });
         }
 
-        public HttpListenerRequest Next()
+        // The waits run off the test's thread, so that the sensor's continuations can go on meanwhile.
+        public async Task<HttpListenerRequest> Next()
         {
-            Assert.True(this.hits.TryTake(out HttpListenerRequest hit, 3000), "no hit arrived");
+            HttpListenerRequest hit = null;
+            Assert.True(await Task.Run(() => this.hits.TryTake(out hit, 3000)), "no hit arrived");
             return hit;
         }
 
-        public void None()
+        public async Task None()
         {
-            Assert.False(this.hits.TryTake(out HttpListenerRequest hit, 300), "unexpected hit: " + hit?.Url);
+            HttpListenerRequest hit = null;
+            Assert.False(await Task.Run(() => this.hits.TryTake(out hit, 300)), "unexpected hit: " + hit?.Url);
         }
 
         public void Dispose()
