@@ -213,6 +213,16 @@ namespace StreamingSensor.Tests
             stream.Stop();
             await this.counter.None();
 
+            // The same when the player fails while a jump waits for its confirmation.
+            this.player.Fails = false;
+            stream = await this.Open();
+            this.player.Position = 40;
+            await stream.Update(null);
+            this.player.Fails = true;
+            await Task.Delay(1100);
+            stream.Stop();
+            await this.counter.None();
+
             this.player.Fails = false;
             this.player.NoMeta = true;
             stream = await this.Open();

@@ -38,7 +38,15 @@ namespace com.evralin.sensor.xbox
             // Confirms a jump one second later; only five confirmed samples in a row, each at the
             // same position or one past it, open a new state.
             ThreadPoolTimer.CreateTimer(async delegate {
-                int now = await this._adapter.GetPosition(this._ns);
+                int now;
+                try {
+                    now = await this._adapter.GetPosition(this._ns);
+                }
+                catch (Exception)
+                {
+                    this._closed = true;
+                    return;
+                }
 
                 if (temp == now || temp + 1 == now)
                 {
