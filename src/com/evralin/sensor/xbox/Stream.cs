@@ -210,14 +210,12 @@ namespace com.evralin.sensor.xbox
         {
             if(this._doSync)
             {
-                DateTimeExtensions.GetTime(DateTime.Now);
                 // vt is the number of whole seconds since the stream was created.
                 this._attributes.AddorInsert("vt", Convert.ToInt64(Math.Round((DateTime.Now.GetTime() / 1000.0d - this._start))));
 
                 Dictionary<string, object> data = null;
                 try {
-                    Dictionary<string, Object> adapterMetadata = await this._adapter.GetMeta(this._ns);
-                    data = adapterMetadata;
+                    data = await this._adapter.GetMeta(this._ns);
 
                     var additionalValues = await this._adapter.GetAdditional(this._ns);
 
