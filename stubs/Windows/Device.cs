@@ -1,7 +1,6 @@
 // A stand-in for the Windows Runtime: what the device tells of itself, read off this machine.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace Windows.System.Profile
 {
@@ -31,10 +30,6 @@ namespace Windows.Security.ExchangeActiveSyncProvisioning
 {
     public sealed class EasClientDeviceInformation
     {
-        public string OperatingSystem => RuntimeInformation.OSDescription;
-
-        public string SystemProductName => Environment.MachineName;
-
         public string SystemSku
         {
             get

@@ -39,9 +39,7 @@ namespace de.spring.mobile.streaming.uahelper
                     if (!this.userAgentReady)
                     {
                         EasClientDeviceInformation deviceInfo = new EasClientDeviceInformation();
-                        string id = deviceInfo.OperatingSystem;
                         string SystemSku = deviceInfo.SystemSku;
-                        string SystemName = deviceInfo.SystemProductName;
 
                         // The placeholder "WebView/3.0" in the browser string is replaced by the
                         // device SKU, or by the generic default when the SKU is empty.
