@@ -11,7 +11,7 @@ namespace de.spring.mobile.streaming.idhelper
     /// </summary>
     class KIDHelper
     {
-        private static string encryptAndHex(string strMsg)
+        private static string hashAndHex(string strMsg)
         {
             string strAlgName = HashAlgorithmNames.Md5;
 
@@ -50,7 +50,7 @@ namespace de.spring.mobile.streaming.idhelper
                 settings.Values["#kid"] = stringKid;
             }
 
-            string kidHex = encryptAndHex(stringKid);
+            string kidHex = hashAndHex(stringKid);
 
             // Keeps the first 16 hex characters of the 32-character MD5 hex digest, so the ID is
             // always 16 characters long.
